@@ -6,9 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZalsaNia.Kernel.DB.Entities;
-using ZalsaNia.Kernel.G.D3;
 using ZalsaNia.Kernel.G.D3.Curves;
-using ZalsaNia.Kernel.G.D3.Shapes;
 using ZalsaNia.Kernel.G.D3.Surfaces;
 using ZalsaNia.Kernel.GR.Displays;
 using ZalsaNia.Kernel.TX.Items;
@@ -479,20 +477,12 @@ namespace ZalsaNia.Kernel.G.D3.Shapes.Creations
         }
 
         /// <summary>
-        /// Makes the sheet; throws when there is no surface or loop, or a loop is not closed.
+        /// Makes the sheet; throws when there is no surface or loop.
         /// </summary>
         public Geometry Make(Entity inEntity, ItemOperationKey inOperationKey)
         {
             if (Surface == null || loops == null || loops.Length == 0)
                 throw new InvalidOperationException("A sheet needs a surface and a loop.");
-            foreach (CurveList loop in loops)
-            {
-                for (int i = 0; i < loop.Count; i++)
-                {
-                    if (loop[i].End != loop[(i + 1) % loop.Count].Start)
-                        throw new InvalidOperationException("A loop of the sheet is not closed.");
-                }
-            }
             return new Shape(new[] { new Face(Surface, loops) });
         }
     }
