@@ -598,12 +598,12 @@ namespace ZalsaNia.Kernel.G.D3.Shapes.Sew
         public Shape Shape { get; set; }
 
         /// <summary>
-        /// Gets the other bodies, when they come back as new shapes.
+        /// Gets the other bodies, when disjoint bodies are allowed and come back as new shapes.
         /// </summary>
         public ShapeList NewShapes { get; } = new ShapeList();
 
         /// <summary>
-        /// Gets the bodies that could not be sewn to the target's.
+        /// Gets the other bodies, when they do not come back as new shapes.
         /// </summary>
         public ShapeList UnsewnBodies { get; } = new ShapeList();
 
@@ -639,13 +639,8 @@ namespace ZalsaNia.Kernel.G.D3.Shapes.Sew
             }
             NewShapes.Clear();
             UnsewnBodies.Clear();
-            if (AllowDisjoin && !CreateNewBodies)
-            {
-                Shape = new Shape(faces);
-                return;
-            }
             Shape = new Shape(bodies[0]);
-            (AllowDisjoin ? NewShapes : UnsewnBodies).AddRange(bodies.Skip(1).Select(body => new Shape(body)));
+            (AllowDisjoin && CreateNewBodies ? NewShapes : UnsewnBodies).AddRange(bodies.Skip(1).Select(body => new Shape(body)));
         }
     }
 }

@@ -127,7 +127,7 @@ namespace ZalsaNia.Cad.Interop.Revit.XK.Teigha
         {
             double transparency = Number(inWords[4]);
             Need(transparency >= 0 && transparency <= 1);
-            return new Shell { Color = new Color(byte.Parse(inWords[1]), byte.Parse(inWords[2]), byte.Parse(inWords[3])), Transparency = new Transparency(transparency) };
+            return new Shell { Color = new Color(byte.Parse(inWords[1], CultureInfo.InvariantCulture), byte.Parse(inWords[2], CultureInfo.InvariantCulture), byte.Parse(inWords[3], CultureInfo.InvariantCulture)), Transparency = new Transparency(transparency) };
         }
 
         private void Read(string inLine)
@@ -188,7 +188,7 @@ namespace ZalsaNia.Cad.Interop.Revit.XK.Teigha
                     loops = new List<Point[]>();
                     brep.Faces.Add((new Plane(ReadPoint(words, 1), ReadPoint(words, 4)), loops));
                     break;
-                default:
+                default: // loop, the last statement left
                     Need(loops != null && (words.Length - 1) % 3 == 0);
                     loops.Add(Enumerable.Range(0, (words.Length - 1) / 3).Select(k => ReadPoint(words, 1 + 3 * k)).ToArray());
                     break;
