@@ -112,7 +112,7 @@ namespace ZalsaNia.Kernel.TX.Pdm
         /// </summary>
         public PdmProject AddProject(string inName)
         {
-            PdmProject project = new PdmProject(this, inName, ++lastMinorRevisionId);
+            PdmProject project = new PdmProject(this, inName, NewMinorRevisionId());
             projects.Add(project);
             return project;
         }
