@@ -360,8 +360,7 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
 			{
 				// Property paths are dot-separated, so "StairsId" becomes "StairsId.AssocLevelId"
 				// and so on in the next pass.
-				inPrefix += ".";
-				text = inPrefix;
+				text = inPrefix + ".";
 			}
 			ZalsaNia.Kernel.TX.Properties.IntegerProperty integerProperty = rvtStream.GetProperty(inEltIndex, text + "AssocLevelId") as ZalsaNia.Kernel.TX.Properties.IntegerProperty;
 			if (integerProperty == null || integerProperty.Value == 0)
@@ -392,7 +391,7 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
 							{
 								// The owner is asked with the same prefix, so a nested lookup
 								// keeps its path when climbing to the owner.
-								return GetLevel(owner, text);
+								return GetLevel(owner, inPrefix);
 							}
 						}
 					}
@@ -742,8 +741,7 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
 		{
 			if (inProgress != null)
 			{
-				// Progress is sized for all elements. Hidden ones leave the loop early, before the
-				// update at its end.
+				// Progress is sized for all elements, hidden ones included.
 				inProgress.NewProgression(rvtStream.GetElementCount());
 			}
 			checked
@@ -752,6 +750,7 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
 				{
 					if (!rvtStream.IsVisible(i))
 					{
+						inProgress?.UpdateProgress();
 						continue;
 					}
 					string category = rvtStream.GetCategory(i);
