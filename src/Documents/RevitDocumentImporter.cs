@@ -61,6 +61,8 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
         private CreationType creationMode;
         private IList<RvtTree.Node> nodesToImport;
         private RvtStream rvtStream;
+        // the file that ReadNodes opened rvtStream on and read nodesToImport from
+        private string rvtFullName;
         #endregion
 
         /// <summary>
@@ -403,6 +405,8 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
             StackedProgressDisplayer displayer = null;
 
             string logError = null;
+            // the options to go back to after an override
+            Dictionary<string, string> previousOptions = new Dictionary<string, string>(options);
 
             try
             {
@@ -411,9 +415,9 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
                 {
                     foreach (string key in inOptions.Keys)
                     {
-                        // An unknown key throws before the remaining keys are copied, and the
-                        // error is only logged by the catch below, so earlier keys in the same
-                        // loop are already overwritten.
+                        // An unknown key throws before the remaining keys are copied; the error
+                        // is logged by the catch below, and the finally block puts the earlier
+                        // keys back.
                         if (!options.ContainsKey(key))
                             throw new Exception("Option " + key + " not available for the importer");
                         options[key] = inOptions[key];
@@ -429,7 +433,10 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
                         displayer = new ZalsaNiaStackedProgressDisplayer(Path.GetFileName(inFullName), 100);
 
                     // The stream stays open from a preceding ReadNodes; opening it again here
-                    // would leave that instance without an owner and never disposed.
+                    // would leave that instance without an owner and never disposed. A stream
+                    // and nodes read from another file are let go.
+                    if (inFullName != rvtFullName)
+                        Reset();
                     if (rvtStream == null)
                         rvtStream = new RvtStream(inFullName); // open the file
 
@@ -518,8 +525,8 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
                             if (inPdmContainer != pdmFolder)
                             {
                                 // The first imported document is moved out of the new folder up to
-                                // the caller's container, while the rest stay in the folder and
-                                // are saved one by one, starting from index 1.
+                                // the caller's container, while the rest stay in the folder and,
+                                // when the caller asks it, are saved one by one, from index 1.
                                 IDocumentItem item = importedDocuments[0].ManagingPdm.SearchDocumentItem(importedDocuments[0]);
                                 if (item != null)
                                 {
@@ -527,8 +534,8 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
                                 }
                             }
 
-                            // We save the other models of the folder
-                            for (int i = 1; i < importedDocuments.Count; i++)
+                            // We save the other models of the folder, when the caller asks it
+                            for (int i = 1; inSaveDocuments && i < importedDocuments.Count; i++)
                             {
                                 // Only documents held by a PDM can be looked up and saved; any
                                 // other document is left as it is.
@@ -547,10 +554,6 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
 
                     #endregion
                 }
-
-                // restoring default importer options
-                if (inOptions != null)
-                    RestoreOptions();
             }
             catch (InteropException error)
             {
@@ -564,6 +567,13 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
             }
             finally
             {
+                // restoring the importer options from before the override, also when it failed
+                if (inOptions != null)
+                {
+                    options = previousOptions;
+                    SetImporterOptions();
+                }
+
                 // The licence taken by IsValid above is released on every path through the try,
                 // including failures; the early returns before the try never reach this block.
                 LicenseManager.Release(module);
@@ -620,6 +630,8 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
             StackedProgressDisplayer displayer = null;
 
             string logError = null;
+            // the options to go back to after an override
+            Dictionary<string, string> previousOptions = new Dictionary<string, string>(options);
 
             try
             {
@@ -643,11 +655,12 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
                         displayer = new ZalsaNiaStackedProgressDisplayer(Path.GetFileName(inFullName), 100);
 
                     // ReadNodes opens the stream and fills nodesToImport, and does not reset them
-                    // at the end, so the next Import call reuses both: it skips opening the file
-                    // again and imports these nodes instead of building a new tree. Any other call
-                    // that resets in between throws that state away.
+                    // at the end, so the next Import call of the same file reuses both: it skips
+                    // opening the file again and imports these nodes instead of building a new
+                    // tree. Any other call that resets in between throws that state away.
                     nodesToImport = new ZalsaNia.Kernel.SX.Collections.Generic.List<RvtTree.Node>();
                     rvtStream = new RvtStream(inFullName); // open the file
+                    rvtFullName = inFullName;
 
                     #region One RVT
 
@@ -670,10 +683,6 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
 
                     #endregion
                 }
-
-                // restoring default importer options
-                if (inOptions != null)
-                    RestoreOptions();
             }
             catch (InteropException error)
             {
@@ -685,6 +694,13 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
             }
             finally
             {
+                // restoring the importer options from before the override, also when it failed
+                if (inOptions != null)
+                {
+                    options = previousOptions;
+                    SetImporterOptions();
+                }
+
                 LicenseManager.Release(module);
 
                 if (displayer != null)
