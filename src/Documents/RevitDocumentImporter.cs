@@ -365,13 +365,17 @@ namespace ZalsaNia.Cad.Interop.Revit.DB.Documents
         /// </summary>
         public void SetOptions(Dictionary<string, string> inOptions)
         {
+            // the options to go back to when a key is unknown
+            Dictionary<string, string> previousOptions = new Dictionary<string, string>(options);
             foreach (string key in inOptions.Keys)
             {
                 // Only keys filled in by RestoreOptions are accepted; an unknown key throws
-                // partway through, leaving the keys copied so far in place without applying them
-                // to the fields.
+                // partway through, after the keys copied so far are put back.
                 if (!options.ContainsKey(key))
+                {
+                    options = previousOptions;
                     throw new Exception("Option " + key + " not available for the importer");
+                }
                 options[key] = inOptions[key];
             }
 
